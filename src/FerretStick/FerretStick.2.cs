@@ -10,56 +10,12 @@ using FerretStick;
 using CreatureManager;
 using JetBrains.Annotations;
 using static Heightmap;
+using Range = CreatureManager.Range;
 
 namespace FerretStick
 {
-    [BepInPlugin(ModGUID, ModName, ModVersion)]
-    public class FerretStick : BaseUnityPlugin
+    public partial class FerretStick : BaseUnityPlugin
     {
-        //Variables
-        private const string ModName = "FerretStick";
-        private const string ModVersion = "2.0.7";
-        private const string ModGUID = "org.bepinex.plugins.ferretstick";
-
-        private enum Toggle
-        {
-            On = 1,
-            Off = 0
-        }
-
-        /// <summary>
-        /// Binds a setting and registers it with ServerSync in one step. Every setting made through
-        /// this helper is server-controlled unless synchronizedSetting is passed as false.
-        /// </summary>
-        ConfigEntry<T> config<T>(string group, string name, T value, ConfigDescription description, bool synchronizedSetting = true)
-        {
-            // BepInEx identifies a setting by group plus name, so binding the same pair twice
-            // returns the existing entry rather than a new one.
-            ConfigEntry<T> configEntry = Config.Bind(group, name, value, description);
-
-            // The entry has to be registered with configSync before it can be synchronized. With
-            // SynchronizedConfig true, the server's value replaces the player's local one.
-            SyncedConfigEntry<T> syncedConfigEntry = configSync.AddConfigEntry(configEntry);
-            syncedConfigEntry.SynchronizedConfig = synchronizedSetting;
-
-            return configEntry;
-        }
-
-        /// <summary>
-        /// A plain string description is wrapped in a ConfigDescription with no acceptable-value
-        /// limits.
-        /// </summary>
-        ConfigEntry<T> config<T>(string group, string name, T value, string description, bool synchronizedSetting = true) => config(group, name, value, new ConfigDescription(description), synchronizedSetting);
-
-        /// <summary>
-        /// Both version fields equal ModVersion, so a change to ModVersion should be made here too.
-        /// ServerSync refuses peers reporting a version below MinimumRequiredVersion, so with both
-        /// at the same value, server and players must run this exact release.
-        /// </summary>
-        private static readonly ConfigSync configSync = new ConfigSync("FerretStick") { DisplayName = "FerretStick", CurrentVersion = "2.0.7", MinimumRequiredVersion = "2.0.7" };
-
-        private static ConfigEntry<Toggle> serverConfigLocked = null!;
-
         //Unity methods
         public void Awake()
         {
@@ -203,6 +159,37 @@ namespace FerretStick
             GB_WildMisticFerret.Drops["BoneFragments"].Amount = new Range(1f, 2f);
             GB_WildMisticFerret.Drops["BoneFragments"].DropChance = 50f;
 
+            //Settings
+            serverConfigLocked = config("1 - General", "Lock Configuration", Toggle.On,
+                "If on, the configuration is locked and can be changed by server admins only.");
+            configSync.AddLockingConfigEntry(serverConfigLocked);
+            ForageCommandEnabled = config("Ferret Foraging", "Forage Command", Toggle.On,
+                "If on, the forage key sends the hovered tamed ferret foraging.");
+            ForageAISystemEnabled = config("Ferret Foraging", "Forage AI", Toggle.On,
+                "If on, tamed ferrets go foraging by themselves now and then.");
+            ForageMinInterval = config("Ferret Foraging", "Min Interval", 60f, "Shortest time in seconds between forage trips.");
+            ForageMaxInterval = config("Ferret Foraging", "Max Interval", 120f, "Longest time in seconds between forage trips.");
+            ForageMinRadius = config("Ferret Foraging", "Min Radius", 5f, "Nearest distance in metres of a forage point.");
+            ForageMaxRadius = config("Ferret Foraging", "Max Radius", 15f, "Farthest distance in metres of a forage point.");
+            ForageSuccessChance = config("Ferret Foraging", "Success Chance", 0.3f, "Chance from 0 to 1 that a trip finds something.");
+            ForageLootTable = config("Ferret Foraging", "Loot Table", "Raspberry, Mushroom, Resin, Flint",
+                "Item prefab names that a find can be, separated by commas.");
+            ForageRareLootTable = config("Ferret Foraging", "Rare Loot Table", "Amber, Ruby",
+                "Item prefab names of rare finds, separated by commas.");
+            ForageRareChance = config("Ferret Foraging", "Rare Chance", 0.1f, "Chance from 0 to 1 that a find is rare.");
+            ForageKey = config("Ferret Foraging", "Forage Key", new KeyboardShortcut(KeyCode.F, KeyCode.LeftShift),
+                "Key that sends the hovered tamed ferret foraging.", false);
+            RollDamage = config("Ferret Combat", "Roll Damage", 20f, "Blunt damage of the ferret's roll attack.");
+            StinkDamage = config("Ferret Combat", "Stink Damage", 15f, "Poison damage of the ferret's stink attack.");
+            rollAttackPrefab = AttackRollPrefab;
+            stinkAttackPrefab = StinkAttackPrefab;
+            ApplyCombatConfig();
+            RollDamage.SettingChanged += (_, _) => ApplyCombatConfig();
+            StinkDamage.SettingChanged += (_, _) => ApplyCombatConfig();
+
+            //Sound routing
+            SoundMixManager.SoundMixMan.PatchAssetBundle("ferretstick");
+
             //Harmony Patch
             Assembly assembly = Assembly.GetExecutingAssembly();
             // The Harmony id is the plugin GUID, so this plugin's patches can be found or removed
@@ -212,35 +199,5 @@ namespace FerretStick
             // registered. It applies every Harmony patch class in this assembly.
             harmony.PatchAll(assembly);
         }
-    }
-}
-
-namespace CreatureManager
-{
-    /// <summary>
-    /// Holds a lower and upper bound such as a group size or drop amount. Nothing checks the order,
-    /// so callers pass min first and keep min at or below max.
-    /// </summary>
-    [PublicAPI]
-    public struct Range
-    {
-        public float min;
-        public float max;
-
-        public Range(float min, float max)
-        {
-            this.min = min;
-            this.max = max;
-        }
-    }
-
-    /// <summary>
-    /// Only stores a name string; anything that reads it does so by reflection.
-    /// </summary>
-    public class InternalName : System.Attribute
-    {
-        public readonly string internalName;
-
-        public InternalName(string internalName) => this.internalName = internalName;
     }
 }

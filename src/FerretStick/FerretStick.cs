@@ -14,7 +14,7 @@ namespace FerretStick
     /// Registers the plugin with BepInEx under the GUID, name and version constants below.
     /// </summary>
     [BepInPlugin(ModGUID, ModName, ModVersion)]
-    public class FerretStick : BaseUnityPlugin
+    public partial class FerretStick : BaseUnityPlugin
     {
         private const string ModName = "FerretStick";
         private const string ModVersion = "2.1.0";

@@ -245,7 +245,7 @@ public class ForageCommand : MonoBehaviour
         if (m_nview != null && m_nview.IsValid())
         {
             // The RPC handler is registered only if the ZNetView is already valid during Awake.
-            m_nview.Register<long>("RPC_CommandForage", RPC_CommandForage);
+            m_nview.Register("RPC_CommandForage", RPC_CommandForage);
         }
     }
 
