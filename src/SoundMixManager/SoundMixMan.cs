@@ -57,7 +57,7 @@ public static class SoundMixMan
             string resourcePath = $"{assembly.GetName().Name}.{folderName}.{assetBundleFileName}";
             try
             {
-                using Stream? stream = assembly.GetManifestResourceStream(resourcePath);
+                Stream? stream = assembly.GetManifestResourceStream(resourcePath);
                 if (stream != null) assetBundle = AssetBundle.LoadFromStream(stream);
             }
             catch

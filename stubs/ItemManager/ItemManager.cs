@@ -45,7 +45,7 @@ public static class PrefabManager
     private static AssetBundle LoadBundle(string assetBundleFileName)
     {
         Assembly assembly = Assembly.GetExecutingAssembly();
-        using Stream stream = assembly.GetManifestResourceStream($"{assembly.GetName().Name}.assets.{assetBundleFileName}")!;
+        Stream stream = assembly.GetManifestResourceStream($"{assembly.GetName().Name}.assets.{assetBundleFileName}")!;
         return AssetBundle.LoadFromStream(stream);
     }
 

@@ -1,7 +1,9 @@
 /*
  * Stand-in for Unity's asset bundles, resources and audio mixing (not the engine). A bundle here is
  * the plain-text placeholder that src/assets/ferretstick holds: the bundle's name, then a line per
- * prefab, "name: Component, Component", each component named by its type in this assembly.
+ * prefab, "name: Component, Component", each component named by its type in this assembly. As in Unity,
+ * a bundle loaded from a stream reads its assets from that stream when they are first loaded, so the
+ * stream must stay open.
  */
 using System;
 using System.Collections.Generic;
@@ -12,29 +14,38 @@ namespace UnityEngine
 {
     public class AssetBundle : Object
     {
-        private readonly List<GameObject> assets = new();
+        private Stream stream = null!;
+        private List<GameObject>? assets;
 
-        public static AssetBundle LoadFromStream(Stream stream)
+        public static AssetBundle LoadFromStream(Stream stream) => new() { stream = stream, name = Lines(stream)[0] };
+
+        private static string[] Lines(Stream stream)
         {
-            string[] lines = new StreamReader(stream).ReadToEnd()
+            stream.Position = 0;
+            return new StreamReader(stream, leaveOpen: true).ReadToEnd()
                 .Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
                 .Where(line => !line.StartsWith('#')).ToArray();
-            AssetBundle bundle = new() { name = lines[0] };
-            foreach (string line in lines.Skip(1))
+        }
+
+        private List<GameObject> Assets()
+        {
+            if (assets != null) return assets;
+            assets = new List<GameObject>();
+            foreach (string line in Lines(stream).Skip(1))
             {
                 string[] parts = line.Split([':', ','], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 GameObject prefab = new(parts[0]) { asset = true };
                 foreach (string component in parts.Skip(1))
                     prefab.AddComponent(typeof(AssetBundle).Assembly.GetType(component) ??
                                         typeof(AssetBundle).Assembly.GetType("UnityEngine." + component)!);
-                bundle.assets.Add(prefab);
+                assets.Add(prefab);
             }
 
-            return bundle;
+            return assets;
         }
 
-        public T? LoadAsset<T>(string name) where T : Object => assets.OfType<T>().FirstOrDefault(a => a.name == name);
-        public T[] LoadAllAssets<T>() where T : Object => assets.OfType<T>().ToArray();
+        public T? LoadAsset<T>(string name) where T : Object => Assets().OfType<T>().FirstOrDefault(a => a.name == name);
+        public T[] LoadAllAssets<T>() where T : Object => Assets().OfType<T>().ToArray();
     }
 
     public static class Resources

@@ -2,7 +2,7 @@
  * Stand-in for the Unity engine's player loop and its small helpers (not the engine). The host
  * calls Engine.Step for each frame: it advances Time, runs Start once, then FixedUpdate and Update
  * of each live enabled MonoBehaviour, resumes coroutines whose wait has passed, and lets go of the
- * keys that the host pressed for that frame.
+ * keys that the host pressed for that frame. A behaviour's StopAllCoroutines drops its waiting coroutines.
  */
 using System;
 using System.Collections;
@@ -13,9 +13,10 @@ namespace UnityEngine;
 
 public static class Engine
 {
-    internal sealed class Routine(IEnumerator steps)
+    internal sealed class Routine(IEnumerator steps, MonoBehaviour owner)
     {
         public readonly IEnumerator Steps = steps;
+        public readonly MonoBehaviour Owner = owner;
         public float ResumeAt;
     }
 
@@ -46,6 +47,8 @@ public static class Engine
         routine.ResumeAt = Time.time + (routine.Steps.Current is WaitForSeconds wait ? wait.seconds : 0f);
         Routines.Add(routine);
     }
+
+    internal static void Stop(MonoBehaviour owner) => Routines.RemoveAll(r => r.Owner == owner);
 }
 
 public static class Time

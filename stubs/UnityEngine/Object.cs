@@ -122,7 +122,8 @@ public class MonoBehaviour : Behaviour
 {
     internal bool started;
 
-    public void StartCoroutine(System.Collections.IEnumerator routine) => Engine.Run(new Engine.Routine(routine));
+    public void StartCoroutine(System.Collections.IEnumerator routine) => Engine.Run(new Engine.Routine(routine, this));
+    public void StopAllCoroutines() => Engine.Stop(this);
 }
 
 [AttributeUsage(AttributeTargets.Field)]

@@ -152,6 +152,16 @@ public class FerretStickTests
         Assert.Contains("routed 7 bundled and 1 referenced", Capture(() => World.WakeAudio("Master", "SFX", "Music")));
         Assert.All(bundled.Append(unrouted), s => Assert.Equal("SFX", s.outputAudioMixerGroup!.name));
         Assert.Equal("Ambient", routed.outputAudioMixerGroup.name);
+
+        // A bundle not loaded yet comes from the embedded resource, whose stream the bundle keeps reading.
+        AssetBundle loaded = Bundle;
+        loaded.name = "ferretstick-loaded";
+        SoundMixManager.SoundMixMan.PatchAssetBundle("ferretstick");
+        AssetBundle embedded = Bundle;
+        (embedded.name, loaded.name) = ("ferretstick-embedded", "ferretstick");
+        World.WakeAudio("Master", "SFX");
+        Assert.All(embedded.LoadAllAssets<GameObject>().SelectMany(p => p.GetComponentsInChildren<AudioSource>(true)),
+            s => Assert.Equal("SFX", s.outputAudioMixerGroup!.name));
     }
 
     [Fact]

@@ -105,6 +105,8 @@ public class ForageAI : MonoBehaviour
         {
             m_aiState = AIStates.BaseAI;
             m_stateTime = 3f;
+            ResetForageTimer();
+            StopAllCoroutines();
         }
 
         switch (m_aiState)
