@@ -1,16 +1,11 @@
 using HarmonyLib;
 using UnityEngine;
 using ItemManager;
-using ServerSync;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Configuration;
-using System;
-using FerretStick;
 using CreatureManager;
-using JetBrains.Annotations;
 using static Heightmap;
-using Range = CreatureManager.Range;
 
 namespace FerretStick
 {

@@ -1,12 +1,7 @@
-// FerretStick/FerretStick.cs
 using BepInEx;
 using BepInEx.Configuration;
-using CreatureManager;
-using HarmonyLib;
-using FerretStick.Patches;
 using ServerSync;
 using UnityEngine;
-using SoundMixManager;
 
 namespace FerretStick
 {
