@@ -28,7 +28,7 @@ namespace FerretStick
             GameObject ferretidlesfxPrefab = ItemManager.PrefabManager.RegisterPrefab("ferretstick", "sfx_ferret_idle");
             GameObject ferretsqueeksfxPrefab = ItemManager.PrefabManager.RegisterPrefab("ferretstick", "sfx_ferret_squeek");
             GameObject ferretstickusesfxPrefab = ItemManager.PrefabManager.RegisterPrefab("ferretstick", "sfx_ferretstick_use");
-            GameObject ferrethVFXPrefab = ItemManager.PrefabManager.RegisterPrefab("ferretstick", "vfx_ferret_hearts");
+            GameObject ferretheartsVFXPrefab = ItemManager.PrefabManager.RegisterPrefab("ferretstick", "vfx_ferret_hearts");
             GameObject ferrethitVFXPrefab = ItemManager.PrefabManager.RegisterPrefab("ferretstick", "vfx_ferret_hit");
 
             //Ferret Spawn
