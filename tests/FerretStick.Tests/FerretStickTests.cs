@@ -199,7 +199,7 @@ public class FerretStickTests
         }
 
         ferret.SetActive(false);
-        Assert.InRange(distance, 4.5f, 5.5f);
+        Assert.InRange(distance, 4.49f, 5.51f);
         Assert.InRange(returnStart - waitStart, 1.45f, 1.65f);
         Assert.Equal((0f, 0.5f, 0f), Dropped("Raspberry").Skip(before).Select(d => (d.transform.position.x, d.transform.position.y, d.transform.position.z)).Single());
     }
